@@ -39,6 +39,7 @@ namespace UnityEngine
             var copies = new Dictionary<object, object>();
             GameObject copy = Copy(original, null, copies);
             copy.name = original.name + "(Clone)";
+            object Map(object value) => value != null && copies.TryGetValue(value, out object to) ? to : value;
             foreach (Component component in copies.Values.OfType<Component>().Where(c => !(c is Transform)))
             {
                 for (Type t = component.GetType(); t != typeof(Component); t = t.BaseType)
@@ -52,14 +53,11 @@ namespace UnityEngine
                             var mapped = (Object[])array.Clone();
                             for (int i = 0; i < mapped.Length; i++)
                             {
-                                mapped[i] = array[i] != null && copies.TryGetValue(array[i], out object to) ? (Object)to : array[i];
+                                mapped[i] = (Object)Map(array[i]);
                             }
-                            field.SetValue(component, mapped);
+                            value = mapped;
                         }
-                        else if (value != null && copies.TryGetValue(value, out object to))
-                        {
-                            field.SetValue(component, to);
-                        }
+                        field.SetValue(component, Map(value));
                     }
                 }
             }
