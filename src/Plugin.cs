@@ -186,12 +186,11 @@ internal static class NeilAssets
     internal static GameObject GetTemplate(PlayerControllerB player)
     {
         float scale = GetScale(player);
-        template.transform.localScale = Vector3.one;
+        template.transform.localScale = new Vector3(scale, scale, scale);
         offsets.rootPositionOffset = GetHipsOffset(scale);
         offsets.GenerateViewModel = Plugin.GenerateViewModel.Value;
-        // Runs a scaling pass in local units: the root is reset to unit scale and the size is
-        // applied only through the hips offset computed from the measured rig, so a template
-        // scaled by an earlier wearer never carries over.
+        // The root takes this wearer's scale and the hips offset is computed for that scale, so a
+        // template scaled by an earlier wearer never carries over.
         return template;
     }
 
@@ -519,9 +518,10 @@ internal static class NeilAssets
         int driven = 0;
         foreach (BoneInfo b in bones)
         {
-            // Counts only bones that have a driver and that the avatar really maps to the same
-            // transform; the number is used for the log only.
-            if (b.Driver.Length > 0 && animator.GetBoneTransform((HumanBodyBones)b.Human) == byName[b.Name])
+            // Counts only bones that have a driver and a human index and that the avatar really
+            // maps to the same transform; the number is used for the log only.
+            if (b.Driver.Length > 0 && b.Human >= 0 && b.Human < HumanTrait.BoneCount &&
+                animator.GetBoneTransform((HumanBodyBones)b.Human) == byName[b.Name])
             {
                 driven++;
             }

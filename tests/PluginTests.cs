@@ -58,6 +58,14 @@ public class PluginTests
         Assert.Contains("Suit 'Neil Blue' now wears the Neil model.", log);
         Assert.DoesNotContain("Suit ''", log);
         Assert.DoesNotContain("[Error", log);
+        // A bone with a driver but no human index is left out of the count.
+        Assert.Contains("15 of them driven", GameSession.LogOf(() => BuildFrom(dir =>
+        {
+            string file = Path.Combine(dir, "neil_model.bin");
+            byte[] bin = File.ReadAllBytes(file);
+            int driver = bin.AsSpan().IndexOf("Backpack"u8) + 8;
+            File.WriteAllBytes(file, [.. bin[..driver], 5, 0, .. "Spine"u8, .. bin[(driver + 2)..]]);
+        })));
         GameObject model = GameSession.FirstWearer.replacementModel;
         var animator = model.GetComponent<Animator>();
         Assert.True(animator.avatar.isValid && animator.avatar.isHuman);

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Text.RegularExpressions;
 using ModelReplacement;
 using ModelReplacement.AvatarBodyUpdater;
 using NeilModel;
@@ -41,7 +40,8 @@ public class ReplacementTests
         string log = GameSession.LogOf(() => model = Dress("Neil Blue"));
         // Arms: (0.9 / 0.6 + 1.8379 * 1.2 / 1.5) / 2 = 1.485; hips up by 1.485 * 1.0 - 1.1868 * 1.2.
         Assert.Equal(1.485f, model.transform.localScale.y, 3);
-        Assert.Single(Regex.Matches(log, "API scale was 1.000, using 1.485."));
+        // The API's copy of the template already has the wearer's size.
+        Assert.DoesNotContain("API scale", log);
         var offsets = model.GetComponent<OffsetBuilder>();
         Assert.Equal("(0.000, 0.000, 0.061)", offsets.rootPositionOffset.ToString("0.000"));
         Assert.True(offsets.GenerateViewModel && model.activeSelf);
