@@ -568,14 +568,14 @@ internal static class NeilAssets
         bool alpha = false;
         // Textures follow the pattern neil_<set>_bc, _n and _agm, where the set is the material
         // name without its # suffix.
-        string facebase = "neil_" + set + "_bc";
+        string baseColorName = "neil_" + set + "_bc";
         // The clean face is used only when its image exists; otherwise the painted one is kept
         // even with FacePaint off.
         if (set == "face" && !Plugin.FacePaint.Value && FindImage("neil_face_clean_bc") != null)
         {
-            facebase = "neil_face_clean_bc";
+            baseColorName = "neil_face_clean_bc";
         }
-        Texture2D bc = LoadImage(facebase, false);
+        Texture2D bc = LoadImage(baseColorName, false);
         if (bc != null)
         {
             // Read before Finish, because compression changes the format. A texture that is still
